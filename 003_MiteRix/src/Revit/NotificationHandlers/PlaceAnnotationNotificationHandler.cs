@@ -1,0 +1,49 @@
+using MiteRix.Core.Domain;
+using MiteRix.Core.NotificationHandlers;
+using MiteRix.Core.Services.Contracts;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+using MiteRix.Core.Shared.Domain;
+using MiteRix.Revit.Services;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.DB;
+
+namespace MiteRix.Revit.NotificationHandlers
+{
+    /// <summary>
+    /// Asks the user for a point and places the notification's formatted content there as an
+    /// annotation in the active view.
+    /// </summary>
+    public class PlaceAnnotationNotificationHandler : BaseNotificationHandler
+    {
+        private readonly UIDocument _uiDoc;
+        private readonly ContentBase? _content;
+
+        public PlaceAnnotationNotificationHandler(
+            Document doc,
+            Notification notification,
+            INotificationService notificationService,
+            ILogger logger
+        )
+            : base(notification, notificationService, logger)
+        {
+            _uiDoc = new UIDocument(doc);
+            // The body is parsed once, at construction, and the result can be null.
+            _content = JsonConvert.DeserializeObject<ContentBase>(notification.Body);
+        }
+
+        public override void HandleNotification()
+        {
+            // Prompt user to pick a point for the text
+            XYZ? point = _uiDoc.Selection.PickPoint("Pick a point for text insertion.");
+            if (point == null) return; // User cancelled selection
+
+            // The transaction is opened only after picking, so a cancelled pick never changes the
+            // model.
+            using var t = new Transaction(_uiDoc.Document);
+            t.Start("Placing Annotation");
+            AnnotationService.InsertAnnotation(_uiDoc.Document, _uiDoc.ActiveView.Id, point, _content.FormattedContent);
+            t.Commit();
+        }
+    }
+}
