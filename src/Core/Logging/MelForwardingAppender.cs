@@ -2,6 +2,7 @@ using System;
 using log4net.Appender;
 using log4net.Repository.Hierarchy;
 using Microsoft.Extensions.Logging;
+using ILoggerFactory = Microsoft.Extensions.Logging.ILoggerFactory;
 
 namespace MiteRix.Core.Logging
 {

@@ -115,7 +115,7 @@ namespace MiteRix.Core.Logging
 		private static global::Sentry.BreadcrumbLevel MapBreadcrumbLevel(LogLevel logLevel)
 		{
 			if (logLevel >= LogLevel.Critical)
-				return global::Sentry.BreadcrumbLevel.Critical;
+				return global::Sentry.BreadcrumbLevel.Fatal;
 			if (logLevel >= LogLevel.Error)
 				return global::Sentry.BreadcrumbLevel.Error;
 			return global::Sentry.BreadcrumbLevel.Warning;

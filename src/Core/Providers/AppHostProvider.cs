@@ -27,8 +27,8 @@ namespace MiteRix.Core.Providers
         private static string argument;
         public static bool IsStarted => _host != null;
 
-        /// <param name="serviceAdder">Allows us to pass a service to the Start Host Provider to override stuff like the database service and other services</param>
-        public static IHost Start(Action<HostBuilderContext, IServiceCollection> serviceAdder, string? arg = null, KeyValuePair<string, string>[]? configOverrides = null, Action<HostBuilderContext, ILoggingBuilder> loggingAdder = null)
+        /// <param name="configureServices">Allows us to pass a service to the Start Host Provider to override stuff like the database service and other services</param>
+        public static IHost Start(Action<HostBuilderContext, IServiceCollection> configureServices, string? arg = null, KeyValuePair<string, string>[]? configOverrides = null, Action<HostBuilderContext, ILoggingBuilder> configureLogging = null)
         {
             System.Diagnostics.Trace.WriteLine("AppHostProvider.Start called");
             Console.WriteLine("AppHostProvider.Start called");
@@ -36,7 +36,7 @@ namespace MiteRix.Core.Providers
             argument = arg ?? "";
             try
             {
-                // Callbacks run in registration order, so loggingAdder, added after this one, can
+                // Callbacks run in registration order, so configureLogging, added after this one, can
                 // change or replace these providers.
                 var builder = Host.CreateDefaultBuilder()
                     .ConfigureAppConfiguration(SetConfiguration) // set the configuration for the host builder
@@ -47,10 +47,10 @@ namespace MiteRix.Core.Providers
                         logging.AddDebug();
                         logging.SetMinimumLevel(LogLevel.Information);
                     })
-                    .ConfigureServices(serviceAdder);
+                    .ConfigureServices(configureServices);
 
-                if (loggingAdder != null)
-                    builder = builder.ConfigureLogging(loggingAdder);
+                if (configureLogging != null)
+                    builder = builder.ConfigureLogging(configureLogging);
                 // Build and Start share one try block so a failure in either is logged in detail
                 // and reported, then rethrown to the caller.
                 _host = builder.Build();
@@ -82,11 +82,11 @@ namespace MiteRix.Core.Providers
 
             observabilityService?.TrackEvent(
                 eventName: "application_started",
-                attributes: new Dictionary<string, object>
+                properties: new Dictionary<string, object>
                 {
                     ["launchArg"] = arg ?? "START",
                 },
-                launchSource: $"MiteRix.App:{version}");
+                source: $"MiteRix.App:{version}");
         
             return _host;
         }

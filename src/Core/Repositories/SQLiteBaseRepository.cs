@@ -171,11 +171,17 @@ public class SQLiteBaseRepository<T> : IBaseRepository<T>
 
         var connectionStringBuilder = new SqliteConnectionStringBuilder();
         connectionStringBuilder.DataSource = _dbFilePath;
-        // ReadWriteCreate makes the database file if it is missing, but not its folder or tables.
+        // ReadWriteCreate makes the database file if it is missing, but not its folder.
         connectionStringBuilder.Mode = SqliteOpenMode.ReadWriteCreate;
         var connectionString = connectionStringBuilder.ToString();
         _sqliteConn = new SqliteConnection(connectionString);
 
         _sqliteConn.Open();
+
+        // The tables come from sytarex.sql in the common resources folder; its statements only
+        // create what is missing, so a new database file gets its tables on first use.
+        var schemaCommand = _sqliteConn.CreateCommand();
+        schemaCommand.CommandText = File.ReadAllText(Providers.ResourcePathProvider.GetResourceFilePath("sytarex.sql"));
+        schemaCommand.ExecuteNonQuery();
     }
 }
