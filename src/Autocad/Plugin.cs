@@ -1,7 +1,6 @@
 using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
-using Autodesk.AutoCAD.Ribbon;
 using Autodesk.AutoCAD.Windows;
 using MiteRix.Autocad;
 using MiteRix.Autocad.Repos;

@@ -5,11 +5,8 @@ using Autodesk.AutoCAD.ApplicationServices.Core;
 using Autodesk.AutoCAD.Runtime;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using MiteRix.Autocad.FilePickerTransformer;
 using MiteRix.Autocad.PaletteSets;
 using MiteRix.Autocad.Shared.Commands;
-using MiteRix.Autocad.Shared.Hosting;
-using MiteRix.Core.Constants;
 using MiteRix.Core.Logging;
 using MiteRix.Core.Observability;
 using MiteRix.Core.Observability.Contracts;
@@ -164,7 +161,7 @@ public class ShowAuthCommand : BaseCommand
 
     // NEEDS_REFRESH counts as signed in, so running the command in that state signs the user out
     // rather than starting a new login.
-    if (authState == AuthState.LOGGED_IN ||
+    if (authState == AuthState.AUTHORIZED ||
       authState == AuthState.NEEDS_REFRESH)
     {
       Logger.LogInformation("Doing Logout");

@@ -10,17 +10,13 @@ using Autodesk.AutoCAD.Geometry;
 using Autodesk.AutoCAD.Runtime;
 using MiteRix.Autocad.Services;
 using MiteRix.Autocad.Shared.Inserters;
-using MiteRix.Core.Cache;
 using MiteRix.UIComponents.Controllers.Contracts;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using MiteRix.Autocad.Drawing;
-using MiteRix.Autocad.Logging;
 
 using Text = Autodesk.AutoCAD.DatabaseServices.MText;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
-using Autodesk.AutoCAD.Colors;
 using CommandFlags=Autodesk.AutoCAD.Runtime.CommandFlags;
 
 namespace MiteRix.Autocad.Commands

@@ -12,6 +12,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace MiteRix.Autocad.Commands
 {
