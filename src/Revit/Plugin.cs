@@ -310,7 +310,8 @@ namespace MiteRix.Revit
     {
       try
       {
-        var log = AppHostProvider.GetService<ILogger>();
+        // The host registers no plain ILogger, so the handlers log through the add-in's own logger.
+        var log = _logger;
         var notifications = AppHostProvider.GetService<INotificationService>();
         IList<Notification> revitNotifications = notifications.GetNotificationsByRecipient(NotificationPartyType.Revit, NotificationStatus.Queued);
         if (revitNotifications == null || revitNotifications.Count == 0)

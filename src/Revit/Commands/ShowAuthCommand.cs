@@ -28,7 +28,7 @@ internal class ShowAuthCommand : HostExternalCommand
 
             // NEEDS_REFRESH counts as signed in, so the button logs out; any other state starts
             // login.
-            if (state == AuthState.OK || state == AuthState.NEEDS_REFRESH)
+            if (state == AuthState.AUTHORIZED || state == AuthState.NEEDS_REFRESH)
             {
                 Logger.LogInformation("Doing Logout");
                 ObservabilityTelemetry.TrackAuthLogout(observabilityService, State.VersionInfo);

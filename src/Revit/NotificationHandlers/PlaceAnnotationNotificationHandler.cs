@@ -38,12 +38,9 @@ namespace MiteRix.Revit.NotificationHandlers
             XYZ? point = _uiDoc.Selection.PickPoint("Pick a point for text insertion.");
             if (point == null) return; // User cancelled selection
 
-            // The transaction is opened only after picking, so a cancelled pick never changes the
-            // model.
-            using var t = new Transaction(_uiDoc.Document);
-            t.Start("Placing Annotation");
+            // InsertAnnotation opens its own transaction after the pick, so a cancelled pick never
+            // changes the model; Revit can't start it inside another open transaction.
             AnnotationService.InsertAnnotation(_uiDoc.Document, _uiDoc.ActiveView.Id, point, _content.FormattedContent);
-            t.Commit();
         }
     }
 }

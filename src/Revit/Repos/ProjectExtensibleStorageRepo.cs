@@ -1,7 +1,7 @@
 using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using MiteRix.Core.Constants;
+using static MiteRix.Core.Constants;
 using MiteRix.Core.Domain;
 using MiteRix.Core.Logging;
 using Microsoft.Extensions.Logging;

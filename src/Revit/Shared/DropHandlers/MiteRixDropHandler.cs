@@ -58,8 +58,8 @@ public partial class MiteRixDropHandler : IControllableDropHandler
             }
 
             // A missing ActiveUser counts as unauthenticated, since null never equals
-            // AuthState.OK.
-            if (_stateService.ActiveUser?.AuthState != AuthState.OK)
+            // AuthState.AUTHORIZED.
+            if (_stateService.ActiveUser?.AuthState != AuthState.AUTHORIZED)
             {
                 _logger.LogWarning("CanExecute: User is not authenticated");
                 return false;
