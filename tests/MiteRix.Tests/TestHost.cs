@@ -15,7 +15,7 @@ public static class TestHost
     {
         AppHostProvider.Stop();
         var overrides = settings.Select(s => new KeyValuePair<string, string>(s.Key, s.Value))
-            .Append(new("dBLocation", Path.Combine(Path.GetTempPath(), $"miterix-{Guid.NewGuid():N}.db")));
+            .Append(new("dBLocation", Path.Combine(AppContext.BaseDirectory, $"test-{Guid.NewGuid():N}.db")));
         return AppHostProvider.Start(configureServices, configOverrides: overrides.ToArray());
     }
 }

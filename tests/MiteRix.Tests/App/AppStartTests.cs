@@ -60,7 +60,7 @@ public class AppStartTests : IClassFixture<ToolsPlatformServer>, IDisposable
     public async Task LoginRefusesACallbackWithAnotherState()
     {
         // A browser that opens nothing; the callback below comes with a state of its own.
-        var silent = Directory.CreateTempSubdirectory().FullName;
+        var silent = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "silent-browser")).FullName;
         File.WriteAllText(Path.Combine(silent, "xdg-open"), "#!/bin/sh\nexit 0\n");
         File.SetUnixFileMode(Path.Combine(silent, "xdg-open"), (UnixFileMode)0x1ED);
         UseBrowser(silent);
