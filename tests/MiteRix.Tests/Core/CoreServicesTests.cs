@@ -1,6 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using MiteRix.Core.Domain;
+using MiteRix.Core.Logging;
 using MiteRix.Core.Observability;
 using MiteRix.Core.Observability.Contracts;
 using MiteRix.Core.Providers;
@@ -125,5 +127,28 @@ public class CoreServicesTests : IDisposable
         var batch = Assert.Single(RecordingEngagementClient.Batches);
         Assert.Equal(new[] { "application_started", "ribbon_about", "ribbon_ai" }, batch.Select(t => t.Message));
         Assert.All(batch, t => Assert.Equal(ObservabilityContext.Instance.PluginSessionId, t.DistinctId));
+    }
+}
+
+public class LoggingTests : IDisposable
+{
+    public void Dispose() => AppHostProvider.Stop();
+
+    [Fact]
+    public void HostLogsReachTheLog4NetFileAndSentryStaysOffWithoutAKey()
+    {
+        // The config is not beside the test assembly, so it is taken from the CommonApp folder.
+        AddInBootstrap.InitializeEarly(typeof(LoggingTests).Assembly, "log4net.app.config", "app");
+        AppHostProvider.Stop();
+        var host = AppHostProvider.Start(
+            configureServices: (context, services) => SentryObservabilityBootstrap.Initialize(context.Configuration, "test", "MiteRix-Test-@"),
+            configureLogging: HostLoggingConfiguration.ConfigureAddIn);
+        var line = $"logged {Guid.NewGuid():N}";
+
+        host.Services.GetRequiredService<ILogger<LoggingTests>>().LogInformation(line);
+
+        Assert.False(Sentry.SentrySdk.IsEnabled);
+        using var log = new FileStream(Path.Combine(AppContext.BaseDirectory, "logs", "miterix.app.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        Assert.Contains(line, new StreamReader(log).ReadToEnd());
     }
 }
