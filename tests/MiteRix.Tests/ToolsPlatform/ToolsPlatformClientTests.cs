@@ -2,12 +2,10 @@ using System.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using MiteRix.App;
 using MiteRix.Core.Domain;
-using MiteRix.Core.Observability;
 using MiteRix.Core.Observability.Contracts;
 using MiteRix.Core.Providers;
-using MiteRix.Core.Repositories;
-using MiteRix.Core.Repositories.Contracts;
 using MiteRix.Core.Services;
 using MiteRix.Core.Services.Contracts;
 using MiteRix.Core.Shared.Exceptions;
@@ -38,24 +36,13 @@ public class ToolsPlatformClientTests : IClassFixture<ToolsPlatformServer>, IDis
 
     public void Dispose() => AppHostProvider.Stop();
 
-    // SYTAREXAppHostHelper's common, projects, content and about registrations, less the WPF views.
+    // The App's own registrations (common services, the auth and projects clients with their request
+    // handlers); the content and update clients as AddContentServices and AddAboutServices register
+    // them, since those two also register WPF windows, which don't load here.
     private static void AddServices(HostBuilderContext context, IServiceCollection services)
     {
         var config = context.Configuration;
-        services.AddObservabilityContext();
-        services.AddEngagementTelemetry(config);
-        services.AddScoped<IActiveUser, ActiveUser>();
-        services.AddScoped<IStateService, StateService>();
-        services.AddScoped<IUserRepository, SQLiteUsersRepository>();
-        services.AddHttpClient<IToolsPlatformEngagementAPIClient, ToolsPlatformEngagementAPIClient>(c => c.BaseAddress = new Uri(config["toolsEngagementApiURL"]));
-        services.AddScoped<IObservabilityService, EngagementObservabilityService>();
-        services.AddTransient<ToolsPlatformAuthRequestHandler>();
-        services.AddHttpClient<IToolsPlatformAuthAPIClient, ToolsPlatformAuthAPIClient>(c => c.BaseAddress = new Uri(config["toolsAuthApiURL"]))
-            .ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler { UseCookies = false })
-            .AddHttpMessageHandler<ToolsPlatformAuthRequestHandler>();
-        services.AddTransient<ToolsPlatformRequestHandler>();
-        services.AddHttpClient<IToolsPlatformProjectsAPIClient, ToolsPlatformProjectsAPIClient>(c => c.BaseAddress = new Uri(config["toolsProjectsApiURL"]))
-            .AddHttpMessageHandler<ToolsPlatformRequestHandler>();
+        SYTAREXAppHostHelper.AddSyncScheduleServices(context, services);
         services.AddHttpClient<IToolsPlatformContentAPIClient, ToolsPlatformContentAPIClient>(c => c.BaseAddress = new Uri(config["toolsContentApiURL"]))
             .AddHttpMessageHandler<ToolsPlatformRequestHandler>();
         services.AddHttpClient<IUpdateAPIClient, UpdateAPIClient>(c => c.BaseAddress = new Uri(config["manifestURL"]));

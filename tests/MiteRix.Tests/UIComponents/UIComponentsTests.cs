@@ -2,11 +2,9 @@ using System.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using MiteRix.App;
 using MiteRix.Core.Domain;
 using MiteRix.Core.Providers;
-using MiteRix.Core.Repositories;
-using MiteRix.Core.Repositories.Contracts;
-using MiteRix.Core.Services;
 using MiteRix.Core.Services.Contracts;
 using MiteRix.Core.Shared.Domain;
 using MiteRix.Core.Shared.RequestHandlers;
@@ -38,7 +36,8 @@ public class UIComponentsTests : IClassFixture<ToolsPlatformServer>, IDisposable
     public UIComponentsTests(ToolsPlatformServer server)
     {
         TestHost.Start(AddServices, ("toolsAuthApiURL", $"{server.BaseUrl}/auth/"),
-            ("toolsProjectsApiURL", $"{server.BaseUrl}/"), ("toolsContentApiURL", $"{server.BaseUrl}/content/"));
+            ("toolsProjectsApiURL", $"{server.BaseUrl}/"), ("toolsContentApiURL", $"{server.BaseUrl}/content/"),
+            ("toolsEngagementApiURL", $"{server.BaseUrl}/"));
         using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
         var page = browser.GetAsync($"{server.BaseUrl}/auth/authorize?redirect_uri=http://localhost:10000/&client_id=miterix-addin&response_type=code").Result;
         var code = HttpUtility.ParseQueryString(page.Headers.Location!.Query)["code"];
@@ -47,20 +46,13 @@ public class UIComponentsTests : IClassFixture<ToolsPlatformServer>, IDisposable
 
     public void Dispose() => AppHostProvider.Stop();
 
+    // The App's own common and projects registrations, then the content client, controllers and view
+    // models as AddMockDockablePaneService and AddContentServices register them (those also register
+    // WPF controls, which don't load here).
     private static void AddServices(HostBuilderContext context, IServiceCollection services)
     {
-        var config = context.Configuration;
-        services.AddScoped<IActiveUser, ActiveUser>();
-        services.AddScoped<IStateService, StateService>();
-        services.AddScoped<IUserRepository, SQLiteUsersRepository>();
-        services.AddScoped<IObservabilityService, StubObservabilityService>();
-        services.AddScoped<INotificationRepository, SQLiteNotificationsRepository>();
-        services.AddScoped<INotificationService, NotificationService>();
-        services.AddHttpClient<IToolsPlatformAuthAPIClient, ToolsPlatformAuthAPIClient>(c => c.BaseAddress = new Uri(config["toolsAuthApiURL"]));
-        services.AddTransient<ToolsPlatformRequestHandler>();
-        services.AddHttpClient<IToolsPlatformProjectsAPIClient, ToolsPlatformProjectsAPIClient>(c => c.BaseAddress = new Uri(config["toolsProjectsApiURL"]))
-            .AddHttpMessageHandler<ToolsPlatformRequestHandler>();
-        services.AddHttpClient<IToolsPlatformContentAPIClient, ToolsPlatformContentAPIClient>(c => c.BaseAddress = new Uri(config["toolsContentApiURL"]))
+        SYTAREXAppHostHelper.AddSyncScheduleServices(context, services);
+        services.AddHttpClient<IToolsPlatformContentAPIClient, ToolsPlatformContentAPIClient>(c => c.BaseAddress = new Uri(context.Configuration["toolsContentApiURL"]))
             .AddHttpMessageHandler<ToolsPlatformRequestHandler>();
         services.AddScoped<IDocumentInserter, RecordingInserter>();
         services.AddScoped<IProjectSelectorController, ProjectSelectorController>();
