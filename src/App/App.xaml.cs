@@ -56,6 +56,7 @@ public partial class App : Application
                     Show(AppHostProvider.GetService<SearchTreeWindow>()!);
                     break;
                 case AppArguments.ATTACHMENT_BROWSER:
+                    AppHostProvider.GetService<IStateService>()!.ActiveFileId = value;
                     Show(AppHostProvider.GetService<MockDockablePaneWindow>()!);
                     break;
             }
