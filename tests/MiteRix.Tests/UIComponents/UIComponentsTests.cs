@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.Web;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -101,6 +102,33 @@ public class UIComponentsTests : IClassFixture<ToolsPlatformServer>, IDisposable
         await Until(() => QueuedForRevit(NotificationMessageType.ProjectDeleted).Count == 1);
         Assert.Null(await projects.GetAttachmentByFileIdAsync(fileId));
         Assert.Null(changed);
+    }
+
+    /// <summary>Holds the selector's two loads, so a test decides which finishes first.</summary>
+    private sealed class HeldLoads : IProjectSelectorController
+    {
+        public readonly TaskCompletionSource<ObservableCollection<Project>> List = new();
+        public readonly TaskCompletionSource<Project> Active = new();
+        public Task<ObservableCollection<Project>> GetProjectsAsync() => List.Task;
+        public Task<Project> GetActiveProjectAsync(string activeFileId) => Active.Task;
+        public Task<Project> SetActiveProjectAsync(Project project) => throw new NotSupportedException();
+        public void CancelSelection() { }
+        public void CreateProject() { }
+        public Task UnlinkProject() => Task.CompletedTask;
+        public void EmitNotification(Project project, NotificationMessageType type) { }
+    }
+
+    [Fact]
+    public async Task ActiveProjectLoadedAfterTheListIsSelectedAsTheListsItem()
+    {
+        var loads = new HeldLoads();
+        var vm = new ProjectSelectorViewModel(loads) { ActiveFileId = "f-1" };
+        var listed = new Project { Id = "p-100" };
+        loads.List.SetResult(new ObservableCollection<Project> { listed });
+        await Until(() => vm.Projects.IsSuccessfullyCompleted);
+        loads.Active.SetResult(new Project { Id = "p-100" });
+        await Until(() => vm.SelectedProject != null);
+        Assert.Same(listed, vm.SelectedProject);
     }
 
     [Fact]

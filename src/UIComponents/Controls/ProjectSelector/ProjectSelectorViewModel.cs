@@ -54,8 +54,9 @@ namespace MiteRix.UIComponents.Controls.ProjectSelector
         }
 
         /// <summary>
-        /// On a successful active-project load, selects it and raises ProjectChanged; faulted loads
-        /// change nothing.
+        /// On a successful active-project load, selects the list's item with its Id when the list
+        /// has completed, else the loaded project, and raises ProjectChanged; faulted loads change
+        /// nothing.
         /// </summary>
         private void OnActiveProjectPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -63,7 +64,10 @@ namespace MiteRix.UIComponents.Controls.ProjectSelector
             {
                 if (sender is NotifyTaskCompletion<Project?> activeProjectEntry && activeProjectEntry.IsSuccessfullyCompleted)
                 {
-                    SelectedProject = activeProjectEntry.Result;
+                    var activeProject = activeProjectEntry.Result;
+                    SelectedProject = Projects != null && Projects.IsSuccessfullyCompleted && activeProject != null
+                        ? Projects.Result?.FirstOrDefault(p => p.Id == activeProject.Id) ?? activeProject
+                        : activeProject;
                     ProjectChanged?.Invoke(activeProjectEntry.Result);
                 }
             }
@@ -212,8 +216,8 @@ namespace MiteRix.UIComponents.Controls.ProjectSelector
         }
 
         /// <summary>
-        /// Both loads run at once and can finish in either order; the list handler only matches
-        /// against an ActiveProject that has already completed.
+        /// Both loads run at once and can finish in either order; whichever completes last selects
+        /// the list's own instance of the active project.
         /// </summary>
         private void LoadProjectState()
         {
