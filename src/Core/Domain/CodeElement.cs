@@ -50,6 +50,7 @@ public class CodeElement : TenantBase
 public abstract class CodeElementContent
 {
 	[JsonProperty("type")]
+	[JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
 	public CodeElementContentType Type { get; set; }
 
 	[JsonProperty("metadata")]

@@ -53,7 +53,8 @@ namespace MiteRix.Core.Logging
             Exception exception,
             Func<TState, Exception, string> formatter)
         {
-            if (!IsEnabled(logLevel))
+            // An event that log4net itself forwarded to MEL is already in the log4net files.
+            if (!IsEnabled(logLevel) || MelForwardingAppender.Forwarding)
                 return;
 
             // Falls back to the state's text, then to an empty string, so log4net never receives a
@@ -64,6 +65,7 @@ namespace MiteRix.Core.Logging
             // The thread context is set just for this call and cleared in finally so tags never
             // linger on a pooled thread.
             Observability.ObservabilityLoggingScopeProvider.ApplyToLog4NetThreadContext();
+            MelForwardingAppender.Forwarding = true;
             try
             {
                 switch (logLevel)
@@ -89,6 +91,7 @@ namespace MiteRix.Core.Logging
             }
             finally
             {
+                MelForwardingAppender.Forwarding = false;
                 Observability.ObservabilityLoggingScopeProvider.ClearLog4NetThreadContext();
             }
         }

@@ -58,10 +58,13 @@ namespace MiteRix.Core.Logging
             try
             {
                 var uri = new Uri(url, UriKind.RelativeOrAbsolute);
-                // Relative URLs are scanned as a query string as is, so "a?token=x&b=1" redacts
-                // only the part after its last "?"-free split.
+                // A relative URL keeps its path; only the part after the first "?" is scanned, so
+                // "a?token=x&b=1" becomes "a?token=<redacted>&b=1".
                 if (!uri.IsAbsoluteUri)
-                    return RedactQueryString(url);
+                {
+                    var queryStart = url.IndexOf('?');
+                    return queryStart < 0 ? RedactQueryString(url) : url.Substring(0, queryStart + 1) + RedactQueryString(url.Substring(queryStart + 1));
+                }
 
                 var builder = new UriBuilder(uri)
                 {

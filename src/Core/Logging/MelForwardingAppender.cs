@@ -18,6 +18,13 @@ namespace MiteRix.Core.Logging
 		private static readonly object AttachGate = new object();
 		private static bool _attached;
 
+		/// <summary>
+		/// Set while an event crosses between log4net and MEL on this thread, so neither side sends
+		/// it back: the MEL log4net provider would write it to the file appenders a second time.
+		/// </summary>
+		[ThreadStatic]
+		internal static bool Forwarding;
+
 		private readonly ILoggerFactory _loggerFactory;
 
 		public MelForwardingAppender(ILoggerFactory loggerFactory)
@@ -51,7 +58,7 @@ namespace MiteRix.Core.Logging
 
 		protected override void Append(log4net.Core.LoggingEvent loggingEvent)
 		{
-			if (loggingEvent?.Level is null || _loggerFactory == null)
+			if (loggingEvent?.Level is null || _loggerFactory == null || Forwarding)
 				return;
 
 			try
@@ -66,11 +73,16 @@ namespace MiteRix.Core.Logging
 				var logLevel = MapLevel(loggingEvent.Level);
 				// Non-standard levels fall into the nearest lower band; anything below Info
 				// becomes Debug.
+				Forwarding = true;
 				logger.Log(logLevel, exception, message);
 			}
 			catch
 			{
 				// Never fail application logging from forwarding path.
+			}
+			finally
+			{
+				Forwarding = false;
 			}
 		}
 

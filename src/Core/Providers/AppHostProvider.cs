@@ -52,7 +52,7 @@ namespace MiteRix.Core.Providers
                 if (configureLogging != null)
                     builder = builder.ConfigureLogging(configureLogging);
                 // Build and Start share one try block so a failure in either is logged in detail
-                // and reported, then rethrown to the caller.
+                // and reported, the host is released, and the error is rethrown to the caller.
                 _host = builder.Build();
 
                 _host.Start();
@@ -61,6 +61,8 @@ namespace MiteRix.Core.Providers
             {
                 LogExceptionDetails("Host Build/Start failed", ex);
                 AddInBootstrap.ReportException(ex, "Host Build/Start failed");
+                _host?.Dispose();
+                _host = null;
                 throw;
             }
 

@@ -151,4 +151,32 @@ public class LoggingTests : IDisposable
         using var log = new FileStream(Path.Combine(AppContext.BaseDirectory, "logs", "miterix.app.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         Assert.Contains(line, new StreamReader(log).ReadToEnd());
     }
+
+    [Fact]
+    public void ALog4NetEventForwardedToTheSentryLoggerFactoryIsWrittenOnce()
+    {
+        AddInBootstrap.InitializeEarly(typeof(LoggingTests).Assembly, "log4net.app.config", "app");
+        var root = ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository(typeof(LoggingTests).Assembly)).Root;
+        var written = new log4net.Appender.MemoryAppender();
+        var forwarding = new MelForwardingAppender(new SentryLoggerFactory());
+        root.AddAppender(written);
+        root.AddAppender(forwarding);
+        try
+        {
+            log4net.LogManager.GetLogger(typeof(LoggingTests)).Info("forwarded once");
+        }
+        finally
+        {
+            root.RemoveAppender(forwarding);
+            root.RemoveAppender(written);
+        }
+
+        Assert.Single(written.GetEvents(), e => e.RenderedMessage == "forwarded once");
+    }
+
+    [Fact]
+    public void TheCodeInARelativeTokenUrlIsRedacted()
+    {
+        Assert.Equal("token?code=<redacted>&clientId=miterix-addin", LoggingRedaction.RedactUrlForLog("token?code=abc&clientId=miterix-addin"));
+    }
 }

@@ -12,6 +12,7 @@ using MiteRix.Core.Shared.Exceptions;
 using MiteRix.Core.Shared.RequestHandlers;
 using MiteRix.Core.Shared.Services;
 using MiteRix.Core.Shared.Services.Contracts;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace MiteRix.Tests.ToolsPlatform;
@@ -121,6 +122,8 @@ public class ToolsPlatformClientTests : IClassFixture<ToolsPlatformServer>, IDis
         var element = Assert.Single(fireText.Items);
         Assert.Equal(CodeDiscipline.Building, element.Discipline);
         Assert.Contains("fire partitions", Assert.IsType<CodeSearchResultContent>(element.Content).Content);
+        var copy = JsonConvert.DeserializeObject<CodeElement>(JsonConvert.SerializeObject(element));
+        Assert.Equal(CodeElementContentType.CODE_SEARCH_RESULT, Assert.IsType<CodeSearchResultContent>(copy.Content).Type);
         Assert.Equal("ce-1", (await projects.GetCodeElementAsync("ce-1", "p-100")).Id);
     }
 

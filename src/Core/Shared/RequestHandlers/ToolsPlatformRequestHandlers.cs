@@ -53,6 +53,8 @@ namespace MiteRix.Core.Shared.RequestHandlers
 				if (!response.IsSuccessStatusCode)
 				{
 					TrackApiFailure(request, (int)response.StatusCode);
+					// The response is released before EnsureSuccessStatusCode throws below.
+					response.Dispose();
 				}
 				
 				response.EnsureSuccessStatusCode();
@@ -126,13 +128,15 @@ namespace MiteRix.Core.Shared.RequestHandlers
 			try
 			{
 				HttpResponseMessage response = await base.SendAsync(request, cancellationToken);
+				if (!response.IsSuccessStatusCode)
+					response.Dispose();
 				response.EnsureSuccessStatusCode();
 				_logger.LogInformation($"Completed request to Tools Platform Auth  API {response.StatusCode}");
 				return response;
 			}
 			catch (Exception ex)
 			{
-				_logger.LogError($"Error sending request to Tools Platform Auth  API {LoggingRedaction.RedactUrlForLog(request.RequestUri?.ToString() ?? string.Empty)}", ex);
+				_logger.LogError(ex, $"Error sending request to Tools Platform Auth  API {LoggingRedaction.RedactUrlForLog(request.RequestUri?.ToString() ?? string.Empty)}");
 				throw;
 			}
 		}
