@@ -98,8 +98,8 @@ namespace MiteRix.Autocad
             try
             {
                 // _logger is set only after the host starts; if Initialize failed before that,
-                // this line throws and the catch below also uses the null logger.
-                _logger.LogInformation("MiteRix Shutting Down");
+                // nothing is logged here.
+                _logger?.LogInformation("MiteRix Shutting Down");
 
                 // Shuts down our own processes before the host is stopped, while host services can
                 // still be resolved.
@@ -112,7 +112,7 @@ namespace MiteRix.Autocad
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, "Error during plugin shutdown");
+                _logger?.LogError(ex, "Error during plugin shutdown");
 
                 Sentry.SentrySdk.CaptureException(ex);
             }
@@ -413,9 +413,8 @@ namespace MiteRix.Autocad
             }
             catch (Exception ex)
             {
-                // Needs an active document; with none, this line throws too and the exception
-                // leaves Execute.
-                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage(
+                // With no active document there is no command line to write to.
+                Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument?.Editor.WriteMessage(
                     "\nError executing command: " + ex.Message + "\n");
             }
         }

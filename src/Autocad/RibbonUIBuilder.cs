@@ -142,7 +142,7 @@ namespace MiteRix.Autocad
                     ImageData = MiteRix.UI.Assets.Resources.Elements,
                     CommandName = "MITERIX_ATTACHMENTBROWSER",
                     LogName = "Attachment Browser",
-                    IsEnabled = true
+                    IsEnabled = loggedIn
                 });
 
                 State.SyncScheduleButton = CreateButton(panelSource, new RibbonButtonConfig
@@ -586,17 +586,17 @@ namespace MiteRix.Autocad
         /// <param name="appArgument">The argument passed to the app</param>
         public static void LaunchProcess(ref Process process, string appArgument)
         {
-            Logger.LogInformation("Starting process " + (process?.ProcessName ?? "none"));
+            Logger.LogInformation("Starting process " + (process?.Id.ToString() ?? "none"));
 
             var resourcePath = Core.Providers.ResourcePathProvider.GetCommonResourcesPath(Assembly.GetExecutingAssembly());
             var path = Path.Combine(resourcePath, "MiteRix.App.exe");
 
             // Once HasExited is true, WaitForExit returns without blocking, and the exited
-            // process's details are logged before it is reused.
+            // process's id is logged before it is reused (its name can no longer be read).
             if (process != null && process.HasExited)
             {
                 process.WaitForExit();
-                Logger.LogInformation($"Process is {process.ProcessName} {process.Id}");
+                Logger.LogInformation($"Process is {process.Id}");
             }
 
             if (process == null)
@@ -619,7 +619,7 @@ namespace MiteRix.Autocad
             }
             else if (process.HasExited)
             {
-                Logger.LogInformation($"Process {process.ProcessName} {process.Id} was created but had exited, restarting");
+                Logger.LogInformation($"Process {process.Id} was created but had exited, restarting");
                 // The restart path starts a new process with the same executable and argument, and
                 // only the caller's reference is replaced.
                 process = System.Diagnostics.Process.Start(path, appArgument);
@@ -634,8 +634,8 @@ namespace MiteRix.Autocad
 
 
         /// <summary>
-        /// The caller's reference is cleared only when the process was still running. A reference
-        /// to a process that has already exited is left as it is.
+        /// A running process is asked to close; either way this side's handle is released and the
+        /// caller's reference cleared.
         /// </summary>
         public static void KillProcess(ref Process process)
         {
@@ -648,9 +648,9 @@ namespace MiteRix.Autocad
                 // CloseMainWindow only asks the window to close, and Close releases this side's
                 // handle without waiting for the process to end.
                 process.CloseMainWindow();
-                process.Close();
-                process = null;
             }
+            process.Close();
+            process = null;
         }
 
         private static void Process_ErrorDataReceived(object sender, DataReceivedEventArgs e)

@@ -199,11 +199,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public ResultBuffer Data { get; set; }
     }
 
-    public class ResultBuffer
+    public class ResultBuffer : IDisposable
     {
         private readonly TypedValue[] _values;
         public ResultBuffer(params TypedValue[] values) => _values = values;
         public IEnumerator<TypedValue> GetEnumerator() => ((IEnumerable<TypedValue>)_values).GetEnumerator();
+        public void Dispose() { }
     }
 
     public readonly struct TypedValue

@@ -57,11 +57,13 @@ namespace MiteRix.Autocad.Repos
                     if (tr.GetObject(attachmentDict.GetAt(FileIdKey), OpenMode.ForRead) is not Xrecord xrec)
                         return null;
 
-                    if (xrec.Data == null)
+                    // Each read of Data gives a new buffer, so it is read once and disposed.
+                    using var data = xrec.Data;
+                    if (data == null)
                         return null;
 
                     // Extract the string value from the result buffer
-                    var enumerator = xrec.Data.GetEnumerator();
+                    var enumerator = data.GetEnumerator();
                     while (enumerator.MoveNext())
                     {
                         // Returns the first Text value; other values in the buffer are ignored.

@@ -73,6 +73,14 @@ public static class ProjectCodeTableInserter
         // One factor stretches every row and its text height together, so the finished table fills
         // placement.Height exactly.
         var heightScale = placement.Height / naturalHeight;
+
+        // Enlarged text wraps sooner, so the rows are sized again against the widths as the
+        // unscaled text sees them. The factor that follows is no larger, so the text fits.
+        if (heightScale > 1)
+        {
+            layoutRows = BuildLayoutRows(project, labelColWidth / heightScale, valueColWidth / heightScale);
+            heightScale = placement.Height / layoutRows.Sum(r => r.RowHeight);
+        }
         var rows = layoutRows.Count;
 
         var database = doc.Database;

@@ -121,7 +121,27 @@ public class AutocadPluginTests : IClassFixture<ToolsPlatformServer>, IDisposabl
 
         Assert.Throws<ArgumentException>(() => ProjectCodeTableInserter.InsertCodeReviewTable(
             _doc, new CodeReviewTablePlacement(new Point3d(3, 20, 0), new Point3d(3, 5, 0)), project));
+
+        // A tall placement enlarges the text more than the columns: a long description still fits its row.
+        project.Description = string.Join(" ", Enumerable.Repeat("sprinklers", 30));
+        ProjectCodeTableInserter.InsertCodeReviewTable(_doc, new CodeReviewTablePlacement(new Point3d(20, 40, 0), new Point3d(27.75, 0, 0)), project);
+        var tall = CurrentLayoutEntities().OfType<Table>().Last();
+        var row = Enumerable.Range(0, tall.Rows.Count).Single(r => tall.Cells[r, 0].TextString == project.Description);
+        var textHeight = tall.Cells[row, 0].TextHeight;
+        var charsPerLine = (int)(tall.Columns.Sum(c => c.Width) / (textHeight * 0.48));
+        var lines = (project.Description.Length + charsPerLine - 1) / charsPerLine;
+        Assert.True(tall.Rows[row].Height >= lines * textHeight * 1.3, $"{lines} lines of {textHeight} in a row of {tall.Rows[row].Height}");
     }
+
+    [Fact]
+    public void ARibbonButtonClickedWithNoDrawingOpenReturnsQuietly()
+    {
+        Application.DocumentManager.Close(_doc);
+        new RibbonCommandHandler("MITERIX_ABOUT").Execute(null);
+    }
+
+    [Fact]
+    public void ReopeningAWindowWhoseAppHasExitedStartsTheAppAgain() => TestHost.AnExitedAppIsStartedAgain(State.LaunchProcess);
 
     [Fact]
     public void RibbonButtonsNeedingSignInFollowTheSignInState()
