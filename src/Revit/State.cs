@@ -75,15 +75,15 @@ namespace MiteRix.Revit
     /// <param name="appArgument"></param>
     public static void LaunchProcess(ref Process process, string appArgument)
     {
-      Logger.LogInformation("Starting process " + (process?.ProcessName ?? "none"));
+      Logger.LogInformation("Starting process " + (process?.Id.ToString() ?? "none"));
       var commonPath = ResourcePathProvider.GetCommonResourcesPath(System.Reflection.Assembly.GetExecutingAssembly());
       var appPath = Path.Combine(commonPath, "MiteRix.App.exe");
       // WaitForExit on a process that has already exited returns at once, and it makes sure its
-      // exit state has been fully collected.
+      // exit state has been fully collected. An exited process's name can no longer be read.
       if (process != null && process.HasExited)
       {
         process.WaitForExit();
-        Logger.LogInformation($"Process is {process.ProcessName} {process.Id}");
+        Logger.LogInformation($"Process is {process.Id}");
       }
       if (process is null)
       {
@@ -100,7 +100,7 @@ namespace MiteRix.Revit
       else if (process.HasExited)
       {
         // Just incase somehow this process was created without the event handler and then exited.
-        Logger.LogInformation($"Process {process.ProcessName} {process.Id} was created but had exited, restarting");
+        Logger.LogInformation($"Process {process.Id} was created but had exited, restarting");
         // The restarted process is started without the Exited and ErrorDataReceived handlers.
         process = Process.Start(appPath, appArgument);
         Logger.LogInformation($"Process is now {process.ProcessName} {process.Id}");
@@ -124,9 +124,9 @@ namespace MiteRix.Revit
       if (!process.HasExited)
       {
         process.CloseMainWindow();
-        process.Close();
-        process = null;
       }
+      process.Close();
+      process = null;
     }
     private static void Process_ErrorDataReceived(object sender, DataReceivedEventArgs e)
     {

@@ -66,6 +66,12 @@ namespace Autodesk.Revit.DB
         public Queue<XYZ> PickedPoints { get; } = new();
 
         public Element GetElement(ElementId id) => Elements.FirstOrDefault(e => e.Id == id);
+        public ICollection<ElementId> Delete(ElementId id)
+        {
+            CheckModifiable();
+            Elements.RemoveAll(e => e.Id == id);
+            return new List<ElementId> { id };
+        }
         public ElementId GetDefaultElementTypeId(ElementTypeGroup group) => _textNoteType.Id;
 
         internal void CheckModifiable()
@@ -213,7 +219,7 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    /// <summary>A key schedule: its body has the column headings, a blank row, then one row per key element.</summary>
+    /// <summary>A key schedule: its body has the column headings (unless hidden), a blank row, then one row per key element.</summary>
     public class ViewSchedule : View
     {
         private ViewSchedule(Document document, ElementId categoryId) : base(document, ViewType.Schedule)
@@ -235,6 +241,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<ScheduleField> _fields = new();
         public bool IsKeySchedule { get; init; }
+        public bool ShowHeaders { get; set; } = true;
         public ElementId CategoryId { get; init; }
         public void ClearFields() => _fields.Clear();
         public IList<SchedulableField> GetSchedulableFields() => new List<SchedulableField> { new("Key Name"), new("Comments") };
@@ -264,7 +271,7 @@ namespace Autodesk.Revit.DB
 
     public class TableSectionData(ViewSchedule schedule)
     {
-        private const int HeadingRows = 2;
+        private int HeadingRows => (schedule.Definition.ShowHeaders ? 1 : 0) + 1;
         private List<Element> KeyRows => new FilteredElementCollector(schedule.Document, schedule.Id).ToList();
 
         public int FirstRowNumber => 0;
@@ -307,11 +314,15 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public void SetDocumentation(string documentation) { }
         public void SetVendorId(string vendorId) { }
         public void AddSimpleField(string name, Type valueType) => _fields.Add(new Field(name, valueType));
-        public Schema Finish() => new(guid, _name, _fields);
+        /// <summary>As in Revit, a schema is built once per session; building it again throws.</summary>
+        public Schema Finish() => Schema.Registered.TryAdd(guid, new(guid, _name, _fields)) ? Schema.Registered[guid]
+            : throw new Exceptions.InvalidOperationException("A schema with this GUID already exists.");
     }
 
     public class Schema(Guid guid, string name, List<Field> fields)
     {
+        internal static readonly Dictionary<Guid, Schema> Registered = new();
+        public static Schema Lookup(Guid guid) => Registered.GetValueOrDefault(guid);
         public Guid GUID => guid;
         public string SchemaName => name;
         public Field GetField(string fieldName) => fields.FirstOrDefault(f => f.FieldName == fieldName);

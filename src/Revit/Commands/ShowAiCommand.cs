@@ -38,7 +38,7 @@ internal class ShowAiCommand : HostExternalCommand
                 {
                     UseShellExecute = true
                 };
-                var process = new Process { StartInfo = startInfo };
+                using var process = new Process { StartInfo = startInfo };
                 process.Start();
             }
             return Result.Succeeded;

@@ -40,7 +40,7 @@ namespace MiteRix.Revit.Commands
                     {
                         UseShellExecute = true
                     };
-                    var process = new Process
+                    using var process = new Process
                     {
                         StartInfo = startInfo
                     };

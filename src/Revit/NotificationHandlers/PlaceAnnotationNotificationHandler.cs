@@ -35,7 +35,15 @@ namespace MiteRix.Revit.NotificationHandlers
         public override void HandleNotification()
         {
             // Prompt user to pick a point for the text
-            XYZ? point = _uiDoc.Selection.PickPoint("Pick a point for text insertion.");
+            XYZ? point;
+            try
+            {
+                point = _uiDoc.Selection.PickPoint("Pick a point for text insertion.");
+            }
+            catch (Autodesk.Revit.Exceptions.OperationCanceledException)
+            {
+                return; // User cancelled selection (Esc)
+            }
             if (point == null) return; // User cancelled selection
 
             // InsertAnnotation opens its own transaction after the pick, so a cancelled pick never

@@ -41,7 +41,12 @@ namespace MiteRix.Revit.Repos
         /// </summary>
         static Schema _createAttachmentSchema()
         {
-            SchemaBuilder sb = new SchemaBuilder(new Guid("07a749cb-f38b-46c0-bf42-97b330d77702"));
+            var guid = new Guid("07a749cb-f38b-46c0-bf42-97b330d77702");
+            // A schema exists once per session, also when an opened model brought it along, and
+            // building it again fails; so it is looked up first.
+            if (Schema.Lookup(guid) is Schema existing)
+                return existing;
+            SchemaBuilder sb = new SchemaBuilder(guid);
             sb.SetReadAccessLevel(AccessLevel.Public);
             sb.SetWriteAccessLevel(AccessLevel.Public);
             sb.SetSchemaName("MiteRixAttachmentSchema");

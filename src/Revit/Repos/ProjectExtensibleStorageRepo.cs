@@ -40,7 +40,12 @@ namespace MiteRix.Revit.Repos
         {
             // The GUID is fixed so stored project data can still be read across sessions, and it
             // is separate from the attachment schema's GUID.
-            SchemaBuilder sb = new SchemaBuilder(new Guid("3a95cf82-02e3-436a-8ff9-b92be07f5a64"));
+            var guid = new Guid("3a95cf82-02e3-436a-8ff9-b92be07f5a64");
+            // A schema exists once per session, also when an opened model brought it along, and
+            // building it again fails; so it is looked up first.
+            if (Schema.Lookup(guid) is Schema existing)
+                return existing;
+            SchemaBuilder sb = new SchemaBuilder(guid);
             sb.SetReadAccessLevel(AccessLevel.Public);
             sb.SetWriteAccessLevel(AccessLevel.Public);
             sb.SetSchemaName("MiteRixProjectSchema");

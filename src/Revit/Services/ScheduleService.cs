@@ -210,12 +210,16 @@ namespace MiteRix.Revit.Services
             .ToList();
             Logger.LogInformation($"Got newly created rows for value population");
 
-            // This pairs the elements with codePairs by position, so it assumes the collector
-            // returns exactly codePairs.Count rows; any extra row would go past the end of
-            // codePairs.
+            // This pairs the elements with codePairs by position. A key row that the clearing above
+            // kept makes one row too many, and the rows past the last pair are deleted.
             for (int i = 0; i < elemsInsertedRows.Count; i++)
             {
                 var row = elemsInsertedRows[i];
+                if (i >= codePairs.Count)
+                {
+                    document.Delete(row.Id);
+                    continue;
+                }
 
                 Logger.LogInformation($"Row elem {i} id {row.Id} category {row.Category?.Name} name {row.Name}");
                 _logOutParameters(row);

@@ -111,10 +111,15 @@ public class RevitAddInTests : IClassFixture<ToolsPlatformServer>, IDisposable
 
         var second = Write(new Project { Name = "Library", CodeSet = new Dictionary<string, Title> { ["PLMB"] = new() { Name = "Plumbing Code", Order = 1 } } });
         Assert.Equal(new[] { "PLMB|Plumbing Code" }, second);
+
+        // With the headings hidden, the clearing keeps a key row of the last write.
+        new FilteredElementCollector(_doc).OfType<ViewSchedule>().Single().Definition.ShowHeaders = false;
+        var third = Write(new Project { Name = "Library", CodeSet = new Dictionary<string, Title> { ["FIRE"] = new() { Name = "Fire Code", Order = 1 } } });
+        Assert.Equal(new[] { "FIRE|Fire Code" }, third);
     }
 
     [Fact]
-    public void AQueuedPlaceAnnotationBecomesATextNoteAndACancelledOneIsMarkedFailed()
+    public void AQueuedPlaceAnnotationBecomesATextNoteAndACancelledOneEndsQuietly()
     {
         var notifications = AppHostProvider.GetService<INotificationService>()!;
         var logger = AppHostProvider.GetService<ILogger<RevitAddInTests>>()!;
@@ -134,8 +139,8 @@ public class RevitAddInTests : IClassFixture<ToolsPlatformServer>, IDisposable
         Assert.Equal("903.2 Automatic sprinkler systems", note.Text);
         Assert.Equal(new XYZ(3, 4, 0), note.Coord);
         Assert.Equal(_doc.ActiveView.Id, note.OwnerViewId);
-        Assert.Equal(placed, Assert.Single(notifications.GetNotificationsByRecipient(NotificationPartyType.Revit, NotificationStatus.Succeeded)).Id);
-        Assert.Equal(cancelled, Assert.Single(notifications.GetNotificationsByRecipient(NotificationPartyType.Revit, NotificationStatus.Failed)).Id);
+        // Esc ends the pick: nothing is placed, and the notification is handled without an error.
+        Assert.Equal(new[] { placed, cancelled }.Order(), notifications.GetNotificationsByRecipient(NotificationPartyType.Revit, NotificationStatus.Succeeded).Select(n => n.Id).Order());
         Assert.Empty(notifications.GetNotificationsByRecipient(NotificationPartyType.Revit, NotificationStatus.Queued));
     }
 
@@ -147,6 +152,13 @@ public class RevitAddInTests : IClassFixture<ToolsPlatformServer>, IDisposable
         Assert.True(Guid.TryParse(fileId, out _));
         Assert.Equal(fileId, new AttachmentService(_doc).AttachFile());
         Assert.Equal(fileId, new AttachmentExtensibleStorageRepo(_doc).GetAttachedFileId());
+        using (var t = new Transaction(_doc, "Saving Project Info"))
+        {
+            t.Start();
+            new ProjectExtensibleStorageRepo(_doc).SetProjectData(new Project { Id = "p-100" });
+            t.Commit();
+        }
+        Assert.Equal("p-100", new ProjectExtensibleStorageRepo(_doc).GetProjectData()!.Id);
 
         Assert.Null(new AttachmentService(new Document("C:/Models/Shared.rvt") { IsReadOnly = true }).AttachFile());
         var busy = new Document("C:/Models/Busy.rvt");
@@ -154,6 +166,9 @@ public class RevitAddInTests : IClassFixture<ToolsPlatformServer>, IDisposable
         open.Start();
         Assert.Null(new AttachmentService(busy).AttachFile());
     }
+
+    [Fact]
+    public void ReopeningAWindowWhoseAppHasExitedStartsTheAppAgain() => TestHost.AnExitedAppIsStartedAgain(State.LaunchProcess);
 
     [Fact]
     public void AnInsertedCodeElementBecomesATextNoteOnTheNextIdleTickOnlyWhenSignedIn()

@@ -142,8 +142,8 @@ public partial class MiteRixDropHandler : IControllableDropHandler
                 return;
             }
 
-            // Errors from the insert are only logged, so the caller gets no signal that nothing
-            // was placed.
+            // Errors from the insert are logged and rethrown, so the caller can tell the user that
+            // nothing was placed.
             AnnotationService.InsertAnnotation(document.Document, view.Id, point, noteText);
 
             _logger.LogInformation("Execute: Code element inserted successfully");
@@ -155,6 +155,7 @@ public partial class MiteRixDropHandler : IControllableDropHandler
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error in Execute method");
+            throw;
         }
     }
 
