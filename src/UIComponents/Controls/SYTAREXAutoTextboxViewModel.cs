@@ -54,8 +54,8 @@ namespace MiteRix.UIComponents.Controls
 
         private bool _isEditing = false;
         /// <summary>
-        /// Set by the text box focus handlers. Each set, true or false, resets SelectedText from
-        /// SelectedItem unless a list click is in progress.
+        /// Set by the text box focus handlers. Each set, true or false, resets SelectedText to the
+        /// picked item, if any, unless a list click is in progress.
         /// </summary>
         public bool IsEditing
         {
@@ -65,16 +65,20 @@ namespace MiteRix.UIComponents.Controls
                 _isEditing = value;
                 SetProperty(ref _isEditing, value);
 
-                if (!UserJustSelected)
+                // The rebuild has already nulled SelectedItem, so the pick is read from
+                // SavedSelectedItem, and kept again after the rebuild that SelectedText makes.
+                // Text typed after the pick has cleared it, and stays as typed.
+                var picked = SavedSelectedItem;
+                if (!UserJustSelected && picked != null)
                 {
                     // this is needed so that if the user selects from the list
                     // but doesn't hit <Return> yet the SelectedText is updated
-                    // as soon as the user starts editing again. It ignores
-                    // whatever the user typed before. 
+                    // as soon as the user starts editing again.
                     // This only works because the ListBox is getting the selection
                     // before the Textbox gets the LostFocus. If you change that behaviour
                     // this will break BAD!
-                    SelectedText = SelectedItem?.Title ?? "";
+                    SelectedText = picked.Title ?? "";
+                    SavedSelectedItem = picked;
                 }
 
             }

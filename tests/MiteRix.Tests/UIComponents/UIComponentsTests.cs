@@ -14,6 +14,7 @@ using MiteRix.Core.Shared.Services.Contracts;
 using MiteRix.Tests.ToolsPlatform;
 using MiteRix.UIComponents.Controllers;
 using MiteRix.UIComponents.Controllers.Contracts;
+using MiteRix.UIComponents.Controls;
 using MiteRix.UIComponents.Controls.CodeElementBrowser;
 using MiteRix.UIComponents.Controls.ProjectSelector;
 using MiteRix.UIComponents.Views.SearchTree;
@@ -138,6 +139,11 @@ public class UIComponentsTests : IClassFixture<ToolsPlatformServer>, IDisposable
         vm.ActiveProject = await Get<IToolsPlatformProjectsAPIClient>().GetProjectAsync("p-100");
         await Until(() => vm.StatusMessage == "Loaded 3 code elements.");
 
+        vm.SelectedFilter = vm.FilterOptions.Single(f => f.DisplayName == "Pending");
+        await Until(() => vm.Elements.Result?.SingleOrDefault()?.Id == "ce-3");
+        vm.SelectedFilter = vm.FilterOptions.First();
+        await Until(() => vm.StatusMessage == "Loaded 3 code elements.");
+
         vm.SelectedDiscipline = CodeDiscipline.Fire;
         await Until(() => vm.StatusMessage == "Loaded 1 code element.");
         Assert.Equal("ce-1", vm.Elements.Result.Single().Id);
@@ -150,6 +156,22 @@ public class UIComponentsTests : IClassFixture<ToolsPlatformServer>, IDisposable
         vm.InsertDocument(vm.Elements.Result.Single());
         Assert.StartsWith("CORRIDOR WALLS", ((CodeSearchResultContent)RecordingInserter.Inserted.Content).Content);
         Assert.StartsWith("Corridor walls", vm.Elements.Result.Single().Content);
+    }
+
+    [Fact]
+    public void AutoTextBoxKeepsThePickedTitleAndTypedTextAcrossFocusChanges()
+    {
+        var vm = new SYTAREXAutoTextBoxViewModel(term => new[] { "Springfield", "Portown" }
+            .Where(t => string.IsNullOrEmpty(term) || t.StartsWith(term)).Select(t => new AutoTextBoxItemViewModel { Title = t }).ToList(), "None");
+
+        vm.SelectedItem = vm.Items.Single(i => i.Title == "Portown");
+        vm.IsEditing = true;
+        vm.IsEditing = false;
+        Assert.Equal("Portown", vm.SelectedText);
+
+        vm.SelectedText = "Spring";
+        vm.IsEditing = false;
+        Assert.Equal("Spring", vm.SelectedText);
     }
 
     [Fact]

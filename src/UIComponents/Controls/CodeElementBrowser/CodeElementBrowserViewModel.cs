@@ -197,6 +197,10 @@ public class CodeElementBrowserViewModel : BaseMVVM {
             // The catch only sees synchronous throws. A failure of the returned task shows up as
             // IsFaulted on the wrapper and is handled in OnElementsPropertyChanged.
             var elementsTask = _codeElementBrowserController.GetCodeElementViewModelsAsync(ActiveProject, _searchText, SelectedDiscipline);
+            // The status filter is applied to the loaded list; "All" keeps every element.
+            var status = SelectedFilter?.FilterValue;
+            if (status != null && status != "All")
+                elementsTask = WithStatus(elementsTask, status);
             // Wrap in NotifyTaskCompletion so bindings (IsSuccessfullyCompleted) work.
             Elements = new NotifyTaskCompletion<ObservableCollection<CodeElementItemViewModel>>(elementsTask);
         }
@@ -204,6 +208,9 @@ public class CodeElementBrowserViewModel : BaseMVVM {
             _logger.LogError(ex, "Error loading code elements");
             StatusMessage = "Error loading code elements.";
         }
+
+        static async Task<ObservableCollection<CodeElementItemViewModel>> WithStatus(Task<ObservableCollection<CodeElementItemViewModel>> load, string status) =>
+            new((await load).Where(e => e.StatusDisplay == status));
     }
 
     private void InitializeFilterOptions() {
