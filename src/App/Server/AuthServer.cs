@@ -288,6 +288,7 @@ namespace MiteRix.App.Server
                 await response.OutputStream.FlushAsync();
             }
 
+            response.Close();
             return resultToken;
         }
         private bool IsExpectedState(string? state)
