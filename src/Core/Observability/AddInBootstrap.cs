@@ -30,8 +30,8 @@ public static class AddInBootstrap
 
     public static ILog GetLogger(Type type) => LogManager.GetLogger(type);
 
-    public static void InitializeCloud(Assembly assembly, string applicationTag, string versionPostfix)
-        => SentryObservabilityBootstrap.EnsureInitialized(assembly, applicationTag, versionPostfix);
+    public static void InitializeCloud(Assembly assembly, string applicationTag, string releasePrefix)
+        => SentryObservabilityBootstrap.EnsureInitialized(assembly, applicationTag, releasePrefix);
 
     /// <summary>
     /// Logs the exception and sends it to Sentry; with a tag, Sentry is started first if it is not yet.
