@@ -18,7 +18,7 @@ public class Attachment : TenantBase
 
 
 
-#region W table: public.particle
+#region Table: public.particle
 
 /// <summary>
 /// A tracked code element. Content is polymorphic and is read through CodeElementContentConverter

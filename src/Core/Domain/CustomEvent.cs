@@ -4,7 +4,7 @@ using MiteRix.Core.Shared.Domain;
 namespace MiteRix.Core.Domain;
 
 
-#region W Custom Event Table: elements
+#region Custom Event Table: elements
 
 /// <summary>
 /// Every enum here uses StringEnumConverter, so both sender and receiver must agree on the enum
@@ -37,7 +37,7 @@ public class Notification
 
 #endregion
 
-#region X: Component Tracking
+#region Component Tracking
 
 /// <summary>
 /// Sends a batch of usage tracks in one request body under the "tracks" key.
