@@ -31,7 +31,6 @@ namespace MiteRix.Core.Logging
 				if (string.IsNullOrEmpty(message))
 					return;
 
-				var category = "log";
 				var level = MapLevel(loggingEvent.Level);
 				// Only the exception type name is attached, keeping messages and stack text out of
 				// breadcrumb data.
@@ -44,7 +43,7 @@ namespace MiteRix.Core.Logging
 
 				SentrySdk.AddBreadcrumb(
 					message: message,
-					category: category,
+					category: "log",
 					data: data,
 					level: level);
 			}

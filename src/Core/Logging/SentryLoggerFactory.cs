@@ -82,7 +82,6 @@ namespace MiteRix.Core.Logging
 				if (!string.IsNullOrEmpty(message))
 				{
 					// Create a breadcrumb for the log message
-					var category = "log";
 					var level = MapBreadcrumbLevel(logLevel);
 					var data = exception != null
 						? new System.Collections.Generic.Dictionary<string, string?>
@@ -93,7 +92,7 @@ namespace MiteRix.Core.Logging
 
 					SentrySdk.AddBreadcrumb(
 						message: message!,
-						category: category,
+						category: "log",
 						data: data,
 						level: level);
 				}
