@@ -138,11 +138,11 @@ namespace MiteRix.UIComponents.Controls.ProjectSelector
             ActiveProject = new(Task.FromResult<Project?>(null));
         }
 
-        private ICommand? _createProjectComand;
+        private ICommand? _createProjectCommand;
         public ICommand CreateProjectCommand
         {
             get =>
-                _createProjectComand ??= new CommandHandler(
+                _createProjectCommand ??= new CommandHandler(
                     () => _controller.CreateProject(),
                     () => true);
 
