@@ -168,10 +168,10 @@ public class CodeElementBrowserViewModel : BaseMVVM {
 
     public CodeElementBrowserViewModel(
         ILogger<CodeElementBrowserViewModel> logger,
-        ICodeElementBrowserController attachmentController
+        ICodeElementBrowserController codeElementBrowserController
     ) {
         _logger = logger;
-        _codeElementBrowserController = attachmentController;
+        _codeElementBrowserController = codeElementBrowserController;
 
         // These set the selected options, whose setters call LoadElements. That returns early
         // because no project is set yet.
