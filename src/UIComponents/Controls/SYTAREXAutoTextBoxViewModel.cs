@@ -127,7 +127,7 @@ namespace MiteRix.UIComponents.Controls
                 SetProperty(ref _selectedText, value);
                 // Typing filters the list because of this call, and the rebuild drops the current
                 // selection.
-                _buildItems(searchTerm: _selectedText);
+                BuildItems(searchTerm: _selectedText);
             }
         }
 
@@ -148,7 +148,7 @@ namespace MiteRix.UIComponents.Controls
             set {
                 _selectedItem = value;
                 SetProperty(ref _selectedItem, value);
-                // A null selection, such as the one _buildItems makes, leaves SelectedText as
+                // A null selection, such as the one BuildItems makes, leaves SelectedText as
                 // typed.
                 if (value != null)
                 {
@@ -189,14 +189,14 @@ namespace MiteRix.UIComponents.Controls
             _searcher = searcher;
             // The first build uses a null search term; the SelectedText assignment below rebuilds
             // again with "".
-            _buildItems();
+            BuildItems();
             SelectedText = "";            
             IsEditing = false;
             UserJustSelected = false;
         }
 
         private Func<string,IList<AutoTextBoxItemViewModel>> _searcher;
-        private void _buildItems(string? searchTerm = null)
+        private void BuildItems(string? searchTerm = null)
         {
 	        // The existing collection is cleared and refilled rather than replaced, so the ListBox
 	        // stays bound to the same instance.
