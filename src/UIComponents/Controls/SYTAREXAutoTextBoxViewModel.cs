@@ -154,7 +154,7 @@ namespace MiteRix.UIComponents.Controls
                 {
                     // Setting SelectedText rebuilds Items and nulls SavedSelectedItem, so the pick
                     // is saved only after this line to survive the rebuild.
-                    SelectedText = value?.Title ?? string.Empty;
+                    SelectedText = value.Title ?? string.Empty;
                     SavedSelectedItem = value;
                 }
 
