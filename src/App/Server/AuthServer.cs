@@ -23,7 +23,7 @@ namespace MiteRix.App.Server
         private HttpListener _listener;
         private readonly IToolsPlatformAuthAPIClient _apiClient;
         private readonly ILogger _logger;
-        private readonly IStateService _state_service;
+        private readonly IStateService _stateService;
         private readonly IObservabilityService _observabilityService;
         private readonly MiteRix.Core.Observability.Contracts.IObservabilityContext _observabilityContext;
         private string _fullAuthUrl;
@@ -42,7 +42,7 @@ namespace MiteRix.App.Server
         {
             IsRunning = false;
             _logger = logger;
-            _state_service = stateService;
+            _stateService = stateService;
             _apiClient = apiClient;
             _observabilityService = observabilityService;
             _observabilityContext = observabilityContext;
@@ -237,15 +237,15 @@ namespace MiteRix.App.Server
 
                         _logger.LogInformation("[SERVER]>>Token received - saving");
                         // Save the token and user information
-                        _state_service.ActiveUser.Token = tokenResponse.AuthInfo.AccessToken;
-                        _state_service.ActiveUser.SytarexUserId = tokenResponse.AuthInfo.UserId;
-                        _state_service.ActiveUser.ExpiresAt = tokenResponse.AuthInfo.ExpiresAt;
-                        _state_service.ActiveUser.SytarexToolsSessionId = tokenResponse.AuthInfo.SytarexToolsSessionId;
+                        _stateService.ActiveUser.Token = tokenResponse.AuthInfo.AccessToken;
+                        _stateService.ActiveUser.SytarexUserId = tokenResponse.AuthInfo.UserId;
+                        _stateService.ActiveUser.ExpiresAt = tokenResponse.AuthInfo.ExpiresAt;
+                        _stateService.ActiveUser.SytarexToolsSessionId = tokenResponse.AuthInfo.SytarexToolsSessionId;
 
                         _logger.LogInformation("[SERVER]>>Token saved successfully");
                         isAuthorized = true;
                         resultToken = tokenResponse.AuthInfo.AccessToken;
-                        ObservabilityTelemetry.TrackAuthCompleted(_observabilityService, _observabilityContext, _state_service.ActiveUser);
+                        ObservabilityTelemetry.TrackAuthCompleted(_observabilityService, _observabilityContext, _stateService.ActiveUser);
                     }
                     catch (Exception ex)
                     {
