@@ -204,10 +204,10 @@ namespace MiteRix.App.Server
             // SignInAsync, which is why this URL already ends in a query string.
             return $"{authUrl}?redirect_uri={HttpUtility.UrlEncode(redirectURI)}&client_id={clientId}&response_type=code";
         }
-        private async Task<string?> ProcessResponse(HttpListenerContext contextTask)
+        private async Task<string?> ProcessResponse(HttpListenerContext context)
         {
-            var request = contextTask.Request;
-            var response = contextTask.Response;
+            var request = context.Request;
+            var response = context.Response;
 
             string? resultToken = null;
             string responseString;
