@@ -77,7 +77,6 @@ namespace MiteRix.App.Server
 
             _logger.LogInformation("[SERVER]>>SignIn starting");
             ObservabilityTelemetry.TrackAuthStarted(_observabilityService);
-            HttpListenerContext context;
             try
             {
                 using var listener = new HttpListener();
@@ -128,7 +127,7 @@ namespace MiteRix.App.Server
                     return null;
                 }
 
-                context = await contextTask.ConfigureAwait(false);
+                var context = await contextTask.ConfigureAwait(false);
                 return await ProcessResponse(context).ConfigureAwait(false);
             }
             catch (Exception e)
