@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Web;
 using MiteRix.Core.Observability;
+using MiteRix.Core.Observability.Contracts;
 using MiteRix.Core.Providers;
 using MiteRix.Core.Services.Contracts;
 using MiteRix.Core.Shared.Services.Contracts;
@@ -25,7 +26,7 @@ namespace MiteRix.App.Server
         private readonly ILogger _logger;
         private readonly IStateService _stateService;
         private readonly IObservabilityService _observabilityService;
-        private readonly MiteRix.Core.Observability.Contracts.IObservabilityContext _observabilityContext;
+        private readonly IObservabilityContext _observabilityContext;
         private string _fullAuthUrl;
         private string? _oauthState;
         public bool IsRunning { get; private set; }
@@ -38,7 +39,7 @@ namespace MiteRix.App.Server
             IStateService stateService,
             IToolsPlatformAuthAPIClient apiClient,
             IObservabilityService observabilityService,
-            MiteRix.Core.Observability.Contracts.IObservabilityContext observabilityContext)
+            IObservabilityContext observabilityContext)
         {
             IsRunning = false;
             _logger = logger;
@@ -272,7 +273,7 @@ namespace MiteRix.App.Server
                 }
                 
                 // Send the response
-                var buffer = System.Text.Encoding.UTF8.GetBytes(responseString);
+                var buffer = Encoding.UTF8.GetBytes(responseString);
                 response.ContentLength64 = buffer.Length;
                 await response.OutputStream.WriteAsync(buffer, 0, buffer.Length);
                 await response.OutputStream.FlushAsync();
