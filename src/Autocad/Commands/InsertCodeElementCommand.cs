@@ -15,7 +15,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-using Text = Autodesk.AutoCAD.DatabaseServices.MText;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using CommandFlags=Autodesk.AutoCAD.Runtime.CommandFlags;
 
@@ -113,7 +112,7 @@ namespace MiteRix.Autocad.Commands
                 // activated before the prompt.
                 BlockTableRecord btr = PaperLayoutInsertionHelper.GetCurrentLayoutSpaceBlock(tr, db);
 
-                using (var mtext = new Text())
+                using (var mtext = new MText())
                 {
                     mtext.SetDatabaseDefaults(db);
                     mtext.Attachment = AttachmentPoint.TopLeft;
