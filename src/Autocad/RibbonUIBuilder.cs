@@ -123,14 +123,12 @@ namespace MiteRix.Autocad
                     IsEnabled = loggedIn
                 });
 
-                var aiCommand = "MITERIX_AI";
-
                 CreateButton(panelSource, new RibbonButtonConfig
                 {
                     Text = "AI Nav",
                     ToolTip = "Get helpful answers to your basic compliance requirement questions anytime with this AI-powered tool.",
                     ImageData = MiteRix.UI.Assets.Resources.AINavigator,
-                    CommandName = aiCommand,
+                    CommandName = "MITERIX_AI",
                     LogName = "AI Navigator",
                     IsEnabled = true
                 });
