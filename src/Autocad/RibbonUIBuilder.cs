@@ -600,19 +600,19 @@ namespace MiteRix.Autocad
             if (process == null)
             {
                 Logger.LogInformation("Process is null, recreating for " + appArgument + " at " + path);
-                Process process1 = new Process();
-                process1.StartInfo.FileName = path;
-                process1.StartInfo.Arguments = appArgument;
+                Process newProcess = new Process();
+                newProcess.StartInfo.FileName = path;
+                newProcess.StartInfo.Arguments = appArgument;
                 // With UseShellExecute the executable is started through the Windows shell, and
                 // its output streams are not redirected.
-                process1.StartInfo.UseShellExecute = true;
+                newProcess.StartInfo.UseShellExecute = true;
                 // EnableRaisingEvents must be set before Start, or the Exited event is never
                 // raised.
-                process1.EnableRaisingEvents = true;
-                process1.Exited += new EventHandler(Process_Exited);
-                process1.ErrorDataReceived += Process_ErrorDataReceived;
-                process1.Start();
-                process = process1;
+                newProcess.EnableRaisingEvents = true;
+                newProcess.Exited += Process_Exited;
+                newProcess.ErrorDataReceived += Process_ErrorDataReceived;
+                newProcess.Start();
+                process = newProcess;
                 Logger.LogInformation($"Created process is {process.ProcessName} {process.Id}");
             }
             else if (process.HasExited)
