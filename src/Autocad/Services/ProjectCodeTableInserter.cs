@@ -87,7 +87,7 @@ public static class ProjectCodeTableInserter
 
         using (var transaction = database.TransactionManager.StartTransaction())
         {
-            var modelSpace = PaperLayoutInsertionHelper.GetCurrentLayoutSpaceBlock(
+            var layoutSpace = PaperLayoutInsertionHelper.GetCurrentLayoutSpaceBlock(
                 transaction,
                 database);
 
@@ -110,7 +110,7 @@ public static class ProjectCodeTableInserter
                 // the table is still unattached to the database.
                 PopulateTableRows(table, layoutRows, rows, heightScale);
 
-                modelSpace.AppendEntity(table);
+                layoutSpace.AppendEntity(table);
                 transaction.AddNewlyCreatedDBObject(table, true);
             }
 
