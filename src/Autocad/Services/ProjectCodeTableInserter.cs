@@ -245,9 +245,9 @@ public static class ProjectCodeTableInserter
         var addressValue = FieldDisplay(AddressLine(project));
         var jurisdictionValue = FieldDisplay(project.Jurisdiction);
 
-        rows.Add(Lv("NAME:", nameValue, BodyTextHeight, valueColWidth));
-        rows.Add(Lv("ADDRESS:", addressValue, BodyTextHeight, valueColWidth));
-        rows.Add(Lv("JURISDICTION:", jurisdictionValue, BodyTextHeight, valueColWidth));
+        rows.Add(LabelValue("NAME:", nameValue, BodyTextHeight, valueColWidth));
+        rows.Add(LabelValue("ADDRESS:", addressValue, BodyTextHeight, valueColWidth));
+        rows.Add(LabelValue("JURISDICTION:", jurisdictionValue, BodyTextHeight, valueColWidth));
 
         rows.Add(Spacer());
 
@@ -292,7 +292,7 @@ public static class ProjectCodeTableInserter
                 var disciplineLabel = DisciplineLabel(key) + ":";
                 var safeFullName = Safe(fullName);
 
-                rows.Add(Lv(
+                rows.Add(LabelValue(
                     disciplineLabel,
                     safeFullName,
                     BodyTextHeight,
@@ -329,7 +329,7 @@ public static class ProjectCodeTableInserter
     /// The row takes whichever is taller: the single-line label or the wrapped value. Labels are
     /// assumed never to wrap.
     /// </summary>
-    private static LayoutRow Lv(
+    private static LayoutRow LabelValue(
         string label,
         string value,
         double textHeight,
