@@ -24,9 +24,6 @@ namespace MiteRix.Autocad
     /// </summary>
     public class Plugin : IExtensionApplication
     {
-        
-        static string _assemblyPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-
         private RibbonUIBuilder _ribbonUIBuilder;
         private bool _ribbonInitialized = false;
         private int _ribbonInitAttempts = 0;
