@@ -30,11 +30,11 @@ internal class ShowProjectSelectorCommand : HostExternalCommand
 
             // Mode keyword then path, one space apart; the window must read everything after the
             // keyword as the path.
-            var vParms = "PROJECT_SELECTOR " + filePath;
+            var appArgument = "PROJECT_SELECTOR " + filePath;
 
-            Logger.LogInformation("Calling Project Selector Window with Args {Args}", vParms);
+            Logger.LogInformation("Calling Project Selector Window with Args {Args}", appArgument);
             // The process handle is kept in State through the ref so logout can close this window.
-            State.LaunchProcess(ref State.ProjectSelectorWindowProcess, vParms);
+            State.LaunchProcess(ref State.ProjectSelectorWindowProcess, appArgument);
 
             return Result.Succeeded;
         }

@@ -30,12 +30,12 @@ internal class SyncScheduleCommand : HostExternalCommand
 
             // Helper windows read the mode keyword first, then the path, split by a single space;
             // a path with spaces arrives as several words.
-            var vParms = "SYNC_SCHEDULE " + filePath;
+            var appArgument = "SYNC_SCHEDULE " + filePath;
 
-            Logger.LogInformation("Calling Sync Schedule Window with Args {Args}", vParms);
+            Logger.LogInformation("Calling Sync Schedule Window with Args {Args}", appArgument);
             // The process handle is kept in State through the ref so it can be shut down on
             // logout.
-            State.LaunchProcess(ref State.SyncScheduleWindowProcess, vParms);
+            State.LaunchProcess(ref State.SyncScheduleWindowProcess, appArgument);
 
             return Result.Succeeded;
         }
