@@ -139,9 +139,9 @@ namespace MiteRix.Revit
         _logger.LogInformation("Registering dockable panes");
         // The pane id is a fixed GUID, so Revit can find the same pane again between sessions.
         // Changing it makes the pane a new pane.
-        var packageManagerPaneId = new DockablePaneId(new Guid("{79620BCA-D585-4D01-9478-0494AE151CCB}"));
-        var packageManagerPane = AppHostProvider.GetService<SYTAREXToolsPanelDockablePane>();
-        application.RegisterDockablePane(packageManagerPaneId, "Code Element Browser", packageManagerPane);
+        var toolsPanelPaneId = new DockablePaneId(new Guid("{79620BCA-D585-4D01-9478-0494AE151CCB}"));
+        var toolsPanelPane = AppHostProvider.GetService<SYTAREXToolsPanelDockablePane>();
+        application.RegisterDockablePane(toolsPanelPaneId, "Code Element Browser", toolsPanelPane);
         _logger.LogInformation("Dockable panes registered successfully");
       }
       catch (Exception ex)
