@@ -229,10 +229,10 @@ namespace MiteRix.Revit.Services
 
                 Logger.LogInformation($"Populating {i} of {elemsInsertedRows.Count - 1} {keyPair.Key} {keyPair.Value}");
 
-                var dksparams = row.GetParameters("Key Name");
-                if (dksparams.Count > 0)
+                var keyNameParams = row.GetParameters("Key Name");
+                if (keyNameParams.Count > 0)
                 {
-                    dksparams[0].Set(keyPair.Key);
+                    keyNameParams[0].Set(keyPair.Key);
                 }
                 else
                 {
