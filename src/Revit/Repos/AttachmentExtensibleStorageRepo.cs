@@ -77,11 +77,11 @@ namespace MiteRix.Revit.Repos
             // file identifier.
             if (fileIdStorage != null && fileIdStorage.SchemaGUID.ToString() == AttachmentSchema.GUID.ToString())
             {
-                string projectInfoId = fileIdStorage.Get<string>(AttachmentSchema.GetField("serializedData"));
-                if (projectInfoId != null)
+                string fileId = fileIdStorage.Get<string>(AttachmentSchema.GetField("serializedData"));
+                if (fileId != null)
                 {
-                    Logger.LogInformation($"Attached File Id: " + projectInfoId);
-                    return projectInfoId;
+                    Logger.LogInformation($"Attached File Id: " + fileId);
+                    return fileId;
                 }
             }
 
