@@ -287,11 +287,11 @@ namespace MiteRix.Revit
       {
         // The document is captured before the auth check, so both steps in this tick work on the
         // same reference.
-        var _doc = State.ActiveDocument;
+        var doc = State.ActiveDocument;
         _checkAuth();
-        if (_doc != null)
+        if (doc != null)
         {
-          _checkProjects(_doc);
+          _checkProjects(doc);
         }
       }
       catch (Exception ex)
@@ -306,7 +306,7 @@ namespace MiteRix.Revit
     /// type wait for later ticks, and saved, deleted and annotation notifications are handled in
     /// that order.
     /// </summary>
-    private static void _checkProjects(Document _doc)
+    private static void _checkProjects(Document doc)
     {
       try
       {
@@ -320,21 +320,21 @@ namespace MiteRix.Revit
         var projectSavedNotification = revitNotifications.Where(n => n.MessageType == NotificationMessageType.ProjectSaved).FirstOrDefault();
         if (projectSavedNotification != null)
         {
-          var projectSavedHandler = new ProjectSavedNotificationHandler(_doc, projectSavedNotification, notifications, log);
+          var projectSavedHandler = new ProjectSavedNotificationHandler(doc, projectSavedNotification, notifications, log);
           projectSavedHandler.HandleNotification();
         }
 
         var projectDeletedNotification = revitNotifications.Where(n => n.MessageType == NotificationMessageType.ProjectDeleted).FirstOrDefault();
         if (projectDeletedNotification != null)
         {
-          var projectDeletedHandler = new ProjectDeletedNotificationHandler(_doc, projectDeletedNotification, notifications, log);
+          var projectDeletedHandler = new ProjectDeletedNotificationHandler(doc, projectDeletedNotification, notifications, log);
           projectDeletedHandler.HandleNotification();
         }
 
         var placeAnnotationNotification = revitNotifications.Where(n => n.MessageType == NotificationMessageType.PlaceAnnotation).FirstOrDefault();
         if (placeAnnotationNotification != null)
         {
-          var placeAnnotationHandler = new PlaceAnnotationNotificationHandler(_doc, placeAnnotationNotification, notifications, log);
+          var placeAnnotationHandler = new PlaceAnnotationNotificationHandler(doc, placeAnnotationNotification, notifications, log);
           placeAnnotationHandler.Handle();
         }
       }
